@@ -168,20 +168,24 @@ internal static class CleanEngine
             if (IsKept(item, name))
                 continue;
 
-            object? value = Reg.ReadValue(item.RegistryKey, name);
             count++;
-            // Strings are UTF-16 at two bytes per char ("abc" is 6). Binary values use their
-            // length, and other types, including null, count 8.
-            bytes += value switch
-            {
-                string text => text.Length * 2L,
-                string[] lines => lines.Sum(line => line.Length * 2L),
-                byte[] data => data.Length,
-                _ => 8L,
-            };
+            bytes += ValueSize(Reg.ReadValue(item.RegistryKey, name));
         }
 
         return new CleanStat(bytes, count, true, 0);
+    }
+
+    private static long ValueSize(object? value)
+    {
+        // Strings are UTF-16 at two bytes per char ("abc" is 6). Binary values use their
+        // length, and other types, including null, count 8.
+        return value switch
+        {
+            string text => text.Length * 2L,
+            string[] lines => lines.Sum(line => line.Length * 2L),
+            byte[] data => data.Length,
+            _ => 8L,
+        };
     }
 
     public static CleanResult Clean(CleanItem item, CancellationToken token, Action<long, int>? progress)
@@ -227,10 +231,7 @@ internal static class CleanEngine
             if (IsKept(item, name))
                 continue;
 
-            string? text = Reg.ReadValue(item.RegistryKey, name) as string;
-            // Only strings are sized here; multi-string and binary values count as 8 bytes, so the
-            // freed total can differ from the ScanRegistry estimate.
-            long size = text != null ? text.Length * 2L : 8L;
+            long size = ValueSize(Reg.ReadValue(item.RegistryKey, name));
 
             if (Reg.DeleteValue(item.RegistryKey, name))
             {

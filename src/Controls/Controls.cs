@@ -314,7 +314,7 @@ namespace CleanupToolbox.Controls
             // text at Width-250. Both keep at least 120 px.
             TextRenderer.DrawText(g, _title, Theme.UiFont(13.5f, FontStyle.Bold), new Rectangle(textX, 14, Math.Max(120, Width - textX - 220), 26), Theme.Text, TextFormatFlags.Left | TextFormatFlags.EndEllipsis | TextFormatFlags.SingleLine);
             TextRenderer.DrawText(g, _subtitle, Theme.UiFont(8.8f), new Rectangle(textX, 41, Math.Max(120, Width - textX - 280), 20), Theme.TextSecondary, TextFormatFlags.Left | TextFormatFlags.EndEllipsis | TextFormatFlags.SingleLine);
-            TextRenderer.DrawText(g, "版权：示例工作室", Theme.UiFont(8.4f), new Rectangle(Width - 250, 28, 230, 20), Theme.TextMuted, TextFormatFlags.Right | TextFormatFlags.EndEllipsis | TextFormatFlags.SingleLine);
+            TextRenderer.DrawText(g, AppInfo.CopyrightLine, Theme.UiFont(8.4f), new Rectangle(Width - 250, 28, 230, 20), Theme.TextMuted, TextFormatFlags.Right | TextFormatFlags.EndEllipsis | TextFormatFlags.SingleLine);
         }
     }
 

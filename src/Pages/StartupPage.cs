@@ -68,6 +68,7 @@ namespace CleanupToolbox.Pages
             // Toolbar
             CardPanel toolbarCard = new CardPanel { Dock = DockStyle.Fill, Margin = new Padding(0, 0, 0, 10) };
             _refreshButton = Ui.Button("刷新列表", ButtonKind.Secondary, 96, 32, 9.2F);
+            _refreshButton.Location = new Point(18, 16);
             _refreshButton.Click += (_, __) => Reload();
 
             _filterBox = new FlatComboBox { Width = 150, Location = new Point(126, 16) };

@@ -277,8 +277,8 @@ namespace CleanupToolbox.Pages
                 _tiles["uptime"].Detail = "自上次启动以来";
                 _tiles["dotnet"].Value = Fmt.Ellipsis(s.DotNetVersion, 22);
                 _tiles["dotnet"].Detail = "系统自带运行时";
-                _tiles["app"].Value = "计算机清理优化工具";
-                _tiles["app"].Detail = "版权：示例软件工作室";
+                _tiles["app"].Value = AppInfo.ProductName;
+                _tiles["app"].Detail = AppInfo.CopyrightLine;
                 _toolTip.SetToolTip(_tiles["cpu"], s.CpuName);
                 _toolTip.SetToolTip(_tiles["os"], s.OsName + " " + s.OsVersion);
                 RebuildDisks(s);

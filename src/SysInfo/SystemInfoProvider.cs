@@ -47,7 +47,7 @@ namespace CleanupToolbox.SysInfo
             long systemTotal = 0;
             // Trailing backslashes are trimmed on both sides when comparing, so "C:\" matches a
             // drive name of "C:".
-            var systemRoot = Path.GetPathRoot(Environment.SystemDirectory) ?? @"C:\";
+            var systemRoot = string.IsNullOrEmpty(Environment.SystemDirectory) ? @"C:\" : Path.GetPathRoot(Environment.SystemDirectory) ?? @"C:\";
 
             try
             {
