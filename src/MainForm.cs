@@ -26,7 +26,7 @@ namespace CleanupToolbox
             Font = Theme.UiFont(9F);
             BackColor = Theme.Background;
             StartPosition = FormStartPosition.CenterScreen;
-            Size = new Size(1240, 800);
+            Size = new Size(1400, 800);
             MinimumSize = new Size(1000, 680);
 
             _content = new Panel { Dock = DockStyle.Fill, BackColor = Theme.Background };
