@@ -7,7 +7,7 @@ internal static class Hints
     /// <summary>Adds advice to run as administrator when the message tells of denied access.</summary>
     public static string WithPermissionHint(string message)
     {
-        bool denied = message.IndexOf("拒绝访问", StringComparison.Ordinal) >= 0
+        bool denied = message.IndexOf("拒绝", StringComparison.Ordinal) >= 0
             || message.IndexOf("denied", StringComparison.OrdinalIgnoreCase) >= 0
             || message.IndexOf("unauthorized", StringComparison.OrdinalIgnoreCase) >= 0;
         return denied
