@@ -9,15 +9,7 @@ internal static class ShellRunner
     /// <summary>Starts a program, .msc or .cpl through the shell; false when it could not be started.</summary>
     public static bool Open(string target)
     {
-        try
-        {
-            using (Process.Start(new ProcessStartInfo(target) { UseShellExecute = true }))
-                return true;
-        }
-        catch
-        {
-            return false;
-        }
+        return Start(new ProcessStartInfo(target) { UseShellExecute = true });
     }
 
     /// <summary>Shows a file selected in Explorer, or opens a folder; false when the path is neither.</summary>
@@ -28,9 +20,14 @@ internal static class ShellRunner
         else if (Directory.Exists(path)) arguments = "\"" + path + "\"";
         else return false;
 
+        return Start(new ProcessStartInfo("explorer.exe", arguments) { UseShellExecute = true });
+    }
+
+    private static bool Start(ProcessStartInfo info)
+    {
         try
         {
-            using (Process.Start(new ProcessStartInfo("explorer.exe", arguments) { UseShellExecute = true }))
+            using (Process.Start(info))
                 return true;
         }
         catch
