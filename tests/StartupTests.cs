@@ -1,5 +1,9 @@
 using System;
+using System.Drawing;
+using System.IO;
 using System.Linq;
+using System.Windows.Forms;
+using CleanupToolbox.Controls;
 using CleanupToolbox.Core;
 using CleanupToolbox.Startup;
 using Microsoft.Win32;
@@ -59,6 +63,53 @@ public class StartupTests
         Assert.Null(DisabledStartupStore.Find(entry.Id));
         Assert.Equal("other.exe", Reg.ReadValue(Run, Name));
         Reg.DeleteValue(Run, Name);
+    }
+
+    [Fact]
+    public void DisablingWhileTheStoreCannotBeReadChangesNothingAndKeepsEarlierRecords()
+    {
+        DisabledStartupStore.Add(new DisabledStartupRecord { Id = "reg:test|earlier", Name = "earlier" });
+        Reg.SetString(Run, Name, Command);
+        string store = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "CleanupToolbox", "disabled-startup.dat");
+
+        string message;
+        // Another program has the file open and lets others write it but not read it.
+        using (new FileStream(store, FileMode.Open, FileAccess.Read, FileShare.Write))
+            message = StartupManager.Disable(Listed());
+
+        Assert.Contains("无法写入启动项备份文件", message);
+        Assert.Equal(Command, Reg.ReadValue(Run, Name));
+        Assert.NotNull(DisabledStartupStore.Find("reg:test|earlier"));
+        Reg.DeleteValue(Run, Name);
+    }
+
+    [Fact]
+    public void ScrolledListKeepsItsRowsInPlaceWhenTheWindowIsResized()
+    {
+        for (int i = 0; i < 30; i++) Reg.SetString(Run, Name + i, "tool" + i + ".exe");
+        try
+        {
+            TestEnv.RunSta(() =>
+            {
+                using var form = new MainForm();
+                form.Show();
+                TestEnv.ClickSidebar(form, "启动项管理");
+                Panel list = TestEnv.Find<StartupRow>(form).First().Parent as Panel;
+                list.AutoScrollPosition = new Point(0, 640);
+                int top = list.AutoScrollPosition.Y;
+                Assert.True(top < 0);
+
+                form.Height -= 40;
+
+                StartupRow[] rows = list.Controls.OfType<StartupRow>().ToArray();
+                Assert.Equal(top, rows[0].Top);
+                Assert.Equal(top + 64, rows[1].Top);
+            });
+        }
+        finally
+        {
+            for (int i = 0; i < 30; i++) Reg.DeleteValue(Run, Name + i);
+        }
     }
 
     [Fact]

@@ -332,8 +332,9 @@ namespace CleanupToolbox.Pages
             int width = Math.Max(300, _listPanel.ClientSize.Width - (_listPanel.VerticalScroll.Visible ? 18 : 0));
             for (int index = 0; index < _rows.Count; index++)
             {
-                // Rows have a fixed height of 64 px, so row 3 starts at y = 192.
-                _rows[index].SetBounds(0, index * 64, width, 64);
+                // Rows have a fixed height of 64 px, so row 3 starts at y = 192, moved up by how far
+                // the list is scrolled (AutoScrollPosition.Y is zero or negative).
+                _rows[index].SetBounds(0, _listPanel.AutoScrollPosition.Y + index * 64, width, 64);
             }
         }
 

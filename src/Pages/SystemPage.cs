@@ -333,10 +333,11 @@ namespace CleanupToolbox.Pages
         {
             // Rows stack in fixed 58 px slots and lose 18 px of width while the vertical scrollbar
             // shows, so they don't sit under it. Example: a client width of 400 with the bar gives
-            // 382, and three drives land at y = 0, 58 and 116. The width never drops below 240.
+            // 382, and three drives land at y = 0, 58 and 116, less the scrolled distance. The width
+            // never drops below 240.
             int rowWidth = Math.Max(240, _diskRowsPanel.ClientSize.Width - (_diskRowsPanel.VerticalScroll.Visible ? 18 : 0));
             for (int i = 0; i < _diskRowsPanel.Controls.Count; i++)
-                _diskRowsPanel.Controls[i].SetBounds(0, i * 58, rowWidth, 58);
+                _diskRowsPanel.Controls[i].SetBounds(0, _diskRowsPanel.AutoScrollPosition.Y + i * 58, rowWidth, 58);
         }
 
         public void OnActivated()

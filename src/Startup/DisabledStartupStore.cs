@@ -64,7 +64,7 @@ namespace CleanupToolbox.Startup
         public static string DisabledFilesDirectory =>
             Path.Combine(DataDirectory, "DisabledStartup");
 
-        public static List<DisabledStartupRecord> Load()
+        public static List<DisabledStartupRecord> Load(bool nullOnError = false)
         {
             lock (SyncRoot)
             {
@@ -105,9 +105,10 @@ namespace CleanupToolbox.Startup
                 catch (Exception ex)
                 {
                     // Records parsed before the error are still returned, so a failed read shows
-                    // up as fewer records, not as an exception.
+                    // up as fewer records, not as an exception. Add and Remove ask for null
+                    // instead, so they never save a partial list over the other records.
                     Logger.Warn("读取已禁用启动项失败：" + ex.Message);
-                    return records;
+                    return nullOnError ? null : records;
                 }
             }
         }
@@ -169,7 +170,8 @@ namespace CleanupToolbox.Startup
 
         public static bool Add(DisabledStartupRecord record)
         {
-            var records = Load();
+            var records = Load(nullOnError: true);
+            if (records == null) return false;
             // Any record with the same Id is replaced, so each Id has at most one record.
             records.RemoveAll(existing => string.Equals(existing.Id, record.Id, StringComparison.OrdinalIgnoreCase));
             records.Add(record);
@@ -178,7 +180,8 @@ namespace CleanupToolbox.Startup
 
         public static bool Remove(string id)
         {
-            var records = Load();
+            var records = Load(nullOnError: true);
+            if (records == null) return false;
             records.RemoveAll(existing => string.Equals(existing.Id, id, StringComparison.OrdinalIgnoreCase));
             return Save(records);
         }
