@@ -352,12 +352,13 @@ internal static class CleanEngine
     }
 
     /// <summary>
-    /// Matches ignoring case and trailing backslashes, e.g. C:\Temp\ equals c:\temp.
+    /// Matches ignoring case and trailing backslashes, e.g. C:\Temp\ equals c:\temp. A wildcard
+    /// path counts every folder it matches as a root.
     /// </summary>
     private static bool IsCatalogueRoot(CleanItem item, string directory)
     {
-        return item.Paths.Any(raw => string.Equals(
-            PathResolver.Expand(raw).TrimEnd('\\'),
+        return item.Paths.SelectMany(PathResolver.ExpandAll).Any(root => string.Equals(
+            root.TrimEnd('\\'),
             directory.TrimEnd('\\'),
             StringComparison.OrdinalIgnoreCase));
     }

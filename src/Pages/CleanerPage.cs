@@ -195,6 +195,7 @@ namespace CleanupToolbox.Pages
                     : (item.RequiresAdmin ? "需要管理员权限才能完整清理该位置" : item.Detail);
                 var tooltip = new ToolTip { AutoPopDelay = 8000, InitialDelay = 400 };
                 tooltip.SetToolTip(row, tip);
+                row.Disposed += (_, _) => tooltip.Dispose();
                 _rows.Add(row);
                 _listPanel.Controls.Add(row);
             }

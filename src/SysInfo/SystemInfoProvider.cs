@@ -119,6 +119,7 @@ namespace CleanupToolbox.SysInfo
             var text = release >= 533320 ? "4.8.1" :
                        release >= 528040 ? "4.8" :
                        release >= 461808 ? "4.7.2" :
+                       release >= 461308 ? "4.7.1" :
                        release >= 460798 ? "4.7" :
                        release >= 394802 ? "4.6.2" :
                        release >= 394254 ? "4.6.1" :
