@@ -166,7 +166,7 @@ namespace CleanupToolbox.Pages
         {
             int width = Math.Max(300, _listPanel.ClientSize.Width - (_listPanel.VerticalScroll.Visible ? 18 : 0));
             for (int index = 0; index < _rows.Count; index++)
-                _rows[index].SetBounds(0, index * 64, width, 64);
+                _rows[index].SetBounds(0, _listPanel.AutoScrollPosition.Y + index * 64, width, 64);
         }
 
         public void OnActivated()
