@@ -330,10 +330,12 @@ internal static class CleanEngine
         visited.Sort((first, second) => second.Length.CompareTo(first.Length));
         // Longest first: C:\T\a\b (8 chars) comes before C:\T\a (6), so children go before
         // parents.
+        // Wildcard paths are matched against the disk once here, not once per visited folder.
+        List<string> roots = item.Paths.SelectMany(PathResolver.ExpandAll).ToList();
         foreach (string directory in visited)
         {
             token.ThrowIfCancellationRequested();
-            if (IsCatalogueRoot(item, directory))
+            if (IsCatalogueRoot(roots, directory))
                 continue;
 
             try
@@ -352,12 +354,12 @@ internal static class CleanEngine
     }
 
     /// <summary>
-    /// Matches ignoring case and trailing backslashes, e.g. C:\Temp\ equals c:\temp. A wildcard
-    /// path counts every folder it matches as a root.
+    /// Matches ignoring case and trailing backslashes, e.g. C:\Temp\ equals c:\temp. Roots are
+    /// the item's expanded paths, so a wildcard path counts every folder it matches.
     /// </summary>
-    private static bool IsCatalogueRoot(CleanItem item, string directory)
+    private static bool IsCatalogueRoot(List<string> roots, string directory)
     {
-        return item.Paths.SelectMany(PathResolver.ExpandAll).Any(root => string.Equals(
+        return roots.Any(root => string.Equals(
             root.TrimEnd('\\'),
             directory.TrimEnd('\\'),
             StringComparison.OrdinalIgnoreCase));
