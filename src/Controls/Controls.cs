@@ -515,7 +515,7 @@ namespace CleanupToolbox.Controls
             int badgeX = titleX;
             Size titleSize = TextRenderer.MeasureText(Item.Title, bold);
             badgeX += Math.Min(titleW, titleSize.Width) + 10;
-            TextRenderer.DrawText(g, Item.Title, bold, new Rectangle(titleX, titleY, titleW, 22), Item.Caution ? Theme.Text : Theme.Text, TextFormatFlags.Left | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
+            TextRenderer.DrawText(g, Item.Title, bold, new Rectangle(titleX, titleY, titleW, 22), Theme.Text, TextFormatFlags.Left | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine);
             string tag = Item.RequiresAdmin ? "需管理员" : (Item.Caution ? "谨慎" : null);
             // The 56 px tag plus gap is drawn only if the title leaves more than 62 px free. The
             // tag text prefers the admin label, while its colours follow Caution alone.
@@ -524,7 +524,7 @@ namespace CleanupToolbox.Controls
                 Color tagColor = Item.Caution ? Theme.Danger : Theme.Warning;
                 RectangleF tagRect = new RectangleF(badgeX, titleY + 3, 56, 17);
                 using (GraphicsPath tagPath = Theme.RoundedRectangle(tagRect, 4f))
-                using (SolidBrush fill = new SolidBrush(Item.Caution ? Theme.DangerSoft : Color.FromArgb(253, 246, 232)))
+                using (SolidBrush fill = new SolidBrush(Item.Caution ? Theme.DangerSoft : Theme.WarningSoft))
                 {
                     g.FillPath(fill, tagPath);
                     TextRenderer.DrawText(g, tag, Theme.UiFont(7.6f), Rectangle.Round(tagRect), tagColor, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.SingleLine);
