@@ -57,7 +57,7 @@ namespace CleanupToolbox.Startup
 
         private static readonly string DataDirectory =
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-                         "CleanupToolbox");
+                         AppInfo.DataFolder);
 
         private static readonly string StorePath = Path.Combine(DataDirectory, "disabled-startup.dat");
 
