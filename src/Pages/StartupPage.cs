@@ -195,10 +195,9 @@ namespace CleanupToolbox.Pages
                 _toolTip.SetToolTip(row, entry.Command + Environment.NewLine + "位置：" + entry.Location + Environment.NewLine + "双击打开文件所在位置，右键可复制命令");
                 row.DoubleClick += (_, __) => OpenEntryLocation(entry);
                 row.ContextMenuStrip = BuildContextMenu(row);
-                StartupRow capturedRow = row;
                 // Each row owns its context menu. Without this, a menu would be left behind every
                 // time the list is rebuilt.
-                row.Disposed += (_, __) => capturedRow.ContextMenuStrip?.Dispose();
+                row.Disposed += (_, __) => row.ContextMenuStrip?.Dispose();
 
                 _rows.Add(row);
                 _listPanel.Controls.Add(row);
