@@ -16,7 +16,7 @@ namespace CleanupToolbox.Pages
         private Label _diskFooter;
         private readonly Dictionary<string, InfoTile> _tiles = new Dictionary<string, InfoTile>();
         private Label _refreshTimeLabel;
-        private readonly System.Windows.Forms.ToolTip _toolTip = new System.Windows.Forms.ToolTip { AutoPopDelay = 8000, InitialDelay = 400 };
+        private readonly ToolTip _toolTip = new ToolTip { AutoPopDelay = 8000, InitialDelay = 400 };
         private bool _loaded;
 
         public SystemPage(IShell shell)
@@ -311,7 +311,7 @@ namespace CleanupToolbox.Pages
                 // free shows 380 GB used.
                 string detailText = "已用 " + Fmt.Bytes(d.TotalBytes - d.FreeBytes) + " / " + Fmt.Bytes(d.TotalBytes)
                                     + (string.IsNullOrWhiteSpace(d.Format) ? string.Empty : "  ·  " + d.Format);
-                var row = new CleanupToolbox.Controls.DiskRow(letter, letter + "  " + label, detailText, "可用 " + Fmt.Bytes(d.FreeBytes), d.UsedRatio);
+                var row = new DiskRow(letter, letter + "  " + label, detailText, "可用 " + Fmt.Bytes(d.FreeBytes), d.UsedRatio);
                 _diskRowsPanel.Controls.Add(row);
             }
             // The count only appears with two or more drives. One or none leaves the hint empty.

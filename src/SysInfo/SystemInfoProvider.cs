@@ -51,7 +51,7 @@ namespace CleanupToolbox.SysInfo
 
             try
             {
-                foreach (var d in System.IO.DriveInfo.GetDrives())
+                foreach (var d in DriveInfo.GetDrives())
                 {
                     // Size properties throw on drives that are not ready, so those drives are
                     // skipped first.
