@@ -1,13 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
-using System.Drawing.Drawing2D;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
-using System.Windows.Forms;
 using CleanupToolbox.Cleanup;
 using CleanupToolbox.Core;
 using CleanupToolbox.Startup;
@@ -89,15 +85,15 @@ namespace CleanupToolbox
 
         private static void TestPathResolver(string root)
         {
-            string watchdog = Path.Combine(root, "wildcard");
-            Directory.CreateDirectory(Path.Combine(watchdog, "one", "Cache"));
-            Directory.CreateDirectory(Path.Combine(watchdog, "two", "Cache"));
-            File.WriteAllText(Path.Combine(watchdog, "one", "Cache", "a.bin"), "x");
-            File.WriteAllText(Path.Combine(watchdog, "two", "Cache", "b.bin"), "y");
+            string wildcardRoot = Path.Combine(root, "wildcard");
+            Directory.CreateDirectory(Path.Combine(wildcardRoot, "one", "Cache"));
+            Directory.CreateDirectory(Path.Combine(wildcardRoot, "two", "Cache"));
+            File.WriteAllText(Path.Combine(wildcardRoot, "one", "Cache", "a.bin"), "x");
+            File.WriteAllText(Path.Combine(wildcardRoot, "two", "Cache", "b.bin"), "y");
 
             // Exactly two matches are expected because exactly two "Cache" folders were created
             // one level below the wildcard.
-            IReadOnlyList<string> matches = PathResolver.ExpandAll(Path.Combine(watchdog, "*", "Cache"));
+            IReadOnlyList<string> matches = PathResolver.ExpandAll(Path.Combine(wildcardRoot, "*", "Cache"));
             Pass("PathResolver wildcard", matches.Count == 2 && matches.All(Directory.Exists), string.Format("found {0} folders", matches.Count));
 
             IReadOnlyList<string> thumbCache = PathResolver.ExpandAll(Path.Combine(
